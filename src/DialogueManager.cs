@@ -32,7 +32,7 @@ public class DialogueManager : MonoBehaviour
     void Awake()
     {
         Instance = this;
-        dialoguePanel.SetActive(false);
+        dialoguePanel?.SetActive(false);
     }
 
     void Update()

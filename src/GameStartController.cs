@@ -23,7 +23,7 @@ public class GameStartController : MonoBehaviour
     IEnumerator Start()
     {
         // ロード経由の場合はOpeningスキップ（SaveManagerが処理済み）
-        if (SaveManager.LoadedFromSave)
+        if (SaveLoadManager.LoadedFromSave)
         {
             Debug.Log("[GameStart] ロードから起動 → Opening省略");
             yield break;

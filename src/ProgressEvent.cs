@@ -94,7 +94,7 @@ public class ProgressEvent : MonoBehaviour
         if (onceOnly && fired) return;
         // Skipped while a save is loading without setting fired, so a later progress change can
         // still fire it.
-        if (SaveManager.IsLoading) return;
+        if (SaveLoadManager.IsLoading) return;
 
         bool conditionMet = triggerType == TriggerType.OnExact 
             ? progress == triggerProgress 

@@ -36,12 +36,21 @@ public class RecollectionTrigger : MonoBehaviour
     void Start()
     {
         BuildConfirmUI();
+        SetupGlow();
     }
 
     void Update()
     {
         // Bail out when there is no main camera or mouse, since every later step reads both.
         if (Camera.main == null || Mouse.current == null) return;
+
+        // Glows while the cursor's ray hits this object or a child within reach.
+        bool hovering = Physics.Raycast(Camera.main.ScreenPointToRay(Mouse.current.position.ReadValue()),
+                out RaycastHit hoverHit, interactDistance)
+            && (hoverHit.transform == transform || hoverHit.transform.IsChildOf(transform));
+        if (hovering) UpdateGlow();
+        else if (isHovering) ResetGlow();
+        isHovering = hovering;
 
         // While the dialog is open, clicks go to its buttons and must not reopen it.
         if (isConfirmOpen) return;

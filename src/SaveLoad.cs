@@ -20,6 +20,10 @@ public class SaveLoadManager : MonoBehaviour
 {
     public static SaveLoadManager Instance;
     const string SAVE_KEY = "SaveData";
+    // True from Load until the save has been applied.
+    public static bool IsLoading;
+    // True in a scene that a save's load brought in.
+    public static bool LoadedFromSave;
 
     void Awake()
     {
@@ -28,6 +32,16 @@ public class SaveLoadManager : MonoBehaviour
         if (Instance != null) { Destroy(gameObject); return; }
         Instance = this;
         DontDestroyOnLoad(gameObject);
+        SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    // A save for another scene is applied once that scene has loaded.
+    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        LoadedFromSave = SceneLoader.pendingLoad != null;
+        if (!LoadedFromSave) return;
+        ApplyLoad(SceneLoader.pendingLoad);
+        SceneLoader.pendingLoad = null;
     }
 
     // ===================== セーブ =====================
@@ -59,6 +73,7 @@ public class SaveLoadManager : MonoBehaviour
             Debug.LogWarning("セーブデータなし");
             return;
         }
+        IsLoading = true;
 
         SaveData data = JsonUtility.FromJson<SaveData>(
             PlayerPrefs.GetString(SAVE_KEY));
@@ -78,6 +93,7 @@ public class SaveLoadManager : MonoBehaviour
 
     public static void ApplyLoad(SaveData data)
     {
+        IsLoading = false;
         var player = FindFirstObjectByType<FirstPersonController>();
         if (player == null) return;
 
