@@ -89,8 +89,7 @@ public static class Program
                     break;
             }
         }
-        catch (Exception e) when (e is IndexOutOfRangeException || e is KeyNotFoundException || e is FormatException
-                                  || e is NullReferenceException || e is ArgumentException)
+        catch (Exception e)
         {
             Console.WriteLine($"cannot run '{line}': {e.Message}");
         }

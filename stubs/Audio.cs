@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public void Play() { time = 0f; paused = false; isPlaying = clip != null; }
         public void Stop() { time = 0f; paused = false; isPlaying = false; }
-        public void Pause() { paused = isPlaying; isPlaying = false; }
+        public void Pause() { if (isPlaying) { paused = true; isPlaying = false; } }
         public void UnPause() { isPlaying = paused; paused = false; }
 
         internal override void Tick(float unscaledDeltaTime)
