@@ -49,11 +49,11 @@ namespace UnityEngine
             Time.deltaTime = seconds * Time.timeScale;
             time += Time.deltaTime;
             Triggers();
-            foreach (var b in Behaviours(false))
+            foreach (var b in Behaviours())
                 if (b.enabled && !b.started && b.gameObject.activeInHierarchy)
                 {
                     b.started = true;
-                    if (Call(b, "Start", new object[0], out _) is IEnumerator routine) StartCoroutine(b, routine);
+                    if (Send(b, "Start") is IEnumerator routine) StartCoroutine(b, routine);
                 }
             Broadcast("Update");
             foreach (var co in coroutines.ToArray())
@@ -70,14 +70,13 @@ namespace UnityEngine
             for (int i = 0, n = (int)Math.Round(seconds * 60f); i < n; i++) Frame();
         }
 
-        static IEnumerable<MonoBehaviour> Behaviours(bool startedOnly) =>
-            objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>()
-                .Where(b => !startedOnly || b.started).ToArray();
+        static MonoBehaviour[] Behaviours() =>
+            objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().ToArray();
 
         static void Broadcast(string message)
         {
-            foreach (var b in Behaviours(true))
-                if (b.enabled && !b.destroyed && b.gameObject.activeInHierarchy) Call(b, message, new object[0], out _);
+            foreach (var b in Behaviours())
+                if (b.started && b.enabled && !b.destroyed && b.gameObject.activeInHierarchy) Send(b, message);
         }
 
         // Calls a script's method by name, as the engine's messages do; an exception in it is logged.
@@ -100,6 +99,9 @@ namespace UnityEngine
             }
         }
 
+        // A lifecycle message, with no arguments.
+        internal static object Send(MonoBehaviour b, string message) => Call(b, message, new object[0], out _);
+
         static MethodInfo Find(Type type, string name, int argCount)
         {
             if (methods.TryGetValue((type, name, argCount), out MethodInfo m)) return m;
@@ -111,8 +113,8 @@ namespace UnityEngine
 
         internal static void Wake(MonoBehaviour b)
         {
-            if (!b.awoken) { b.awoken = true; Call(b, "Awake", new object[0], out _); }
-            if (b.enabled && !b.destroyed) Call(b, "OnEnable", new object[0], out _);
+            if (!b.awoken) { b.awoken = true; Send(b, "Awake"); }
+            if (b.enabled && !b.destroyed) Send(b, "OnEnable");
         }
 
         // The object has become active (or inactive) in the hierarchy, with its active children.
@@ -120,12 +122,18 @@ namespace UnityEngine
         {
             foreach (var b in go.GetComponents<MonoBehaviour>())
             {
-                if (on) { Wake(b); continue; }
-                StopCoroutines(b);
-                if (b.enabled && b.awoken) Call(b, "OnDisable", new object[0], out _);
+                if (on) Wake(b);
+                else Sleep(b);
             }
             foreach (var child in go.transform.children.ToArray())
                 if (child.gameObject.activeSelf) Activate(child.gameObject, on);
+        }
+
+        // Leaving the active hierarchy stops the behaviour's coroutines and disables it.
+        static void Sleep(MonoBehaviour b)
+        {
+            StopCoroutines(b);
+            if (b.enabled && b.awoken) Send(b, "OnDisable");
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
@@ -214,7 +222,7 @@ namespace UnityEngine
                 go.SetActive(false);
                 foreach (var child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
                 foreach (var b in go.GetComponents<MonoBehaviour>())
-                    if (b.awoken) Call(b, "OnDestroy", new object[0], out _);
+                    if (b.awoken) Send(b, "OnDestroy");
                 go.components.ForEach(c => c.destroyed = true);
                 go.transform.parent?.children.Remove(go.transform);
                 objects.Remove(go);
@@ -223,8 +231,8 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour b)
                 {
-                    if (b.gameObject.activeInHierarchy) { StopCoroutines(b); if (b.enabled && b.awoken) Call(b, "OnDisable", new object[0], out _); }
-                    if (b.awoken) Call(b, "OnDestroy", new object[0], out _);
+                    if (b.gameObject.activeInHierarchy) Sleep(b);
+                    if (b.awoken) Send(b, "OnDestroy");
                 }
                 c.gameObject.components.Remove(c);
             }

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -229,7 +228,7 @@ namespace UnityEngine
                 if (isEnabled == value) return;
                 isEnabled = value;
                 if (this is MonoBehaviour b && b.awoken && gameObject.activeInHierarchy)
-                    EngineHost.Call(b, value ? "OnEnable" : "OnDisable", new object[0], out _);
+                    EngineHost.Send(b, value ? "OnEnable" : "OnDisable");
             }
         }
     }
