@@ -136,7 +136,7 @@ public static class Program
 
     static void Print(GameObject go, string indent)
     {
-        string place = go.transform is RectTransform ? "" : $"  pos {go.transform.position}  rot {go.transform.eulerAngles}";
+        string place = go.transform is RectTransform && go.GetComponent<TextMeshPro>() == null ? "" : $"  pos {go.transform.position}  rot {go.transform.eulerAngles}";
         Console.WriteLine($"{indent}{go.name}{(go.activeSelf ? "" : " (inactive)")}{place}");
         foreach (var c in go.GetComponents<Component>().Where(c => !(c is Transform)))
             Console.WriteLine($"{indent}  - {c.GetType().Name}{(c is Behaviour b && !b.enabled ? " (disabled)" : "")} {Describe(c)}".TrimEnd());

@@ -81,6 +81,7 @@ public class PauseMenu : MonoBehaviour
     {
         isPaused = false;
         pausePanel.SetActive(false);
+        optionPanel.SetActive(false);
         Time.timeScale = 1f;
         if (playerController != null) playerController.enabled = true;
         Cursor.lockState = CursorLockMode.Locked;

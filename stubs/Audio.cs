@@ -19,10 +19,10 @@ namespace UnityEngine
         public float time { get; set; }
         public bool isPlaying { get; private set; }
 
-        public void Play() { time = 0f; paused = false; isPlaying = clip != null; }
+        public void Play() { if (!paused) time = 0f; paused = false; isPlaying = clip != null; }
         public void Stop() { time = 0f; paused = false; isPlaying = false; }
         public void Pause() { if (isPlaying) { paused = true; isPlaying = false; } }
-        public void UnPause() { isPlaying = paused; paused = false; }
+        public void UnPause() { isPlaying |= paused; paused = false; }
 
         internal override void Tick(float unscaledDeltaTime)
         {

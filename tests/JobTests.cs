@@ -243,7 +243,7 @@ public class JobTests : GameTest
         Assert.That(Player.enabled, Is.False);
         Run("button OptionButton");
         Assert.That(Find("OptionPanel").activeSelf);
-        Run("button CloseButton", "press escape");
+        Run("press escape");
         Assert.That(Find("OptionPanel").activeSelf || Find("PausePanel").activeSelf, Is.False);
         Assert.That(Time.timeScale, Is.EqualTo(1f));
         Assert.That(Player.enabled);
