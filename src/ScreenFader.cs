@@ -51,15 +51,8 @@ public class ScreenFader : MonoBehaviour
         canvas.sortingOrder = 9997;
         canvasGO.AddComponent<CanvasScaler>();
 
-        var panelGO = new GameObject("Fade");
-        panelGO.transform.SetParent(canvasGO.transform, false);
-        canvasGroup       = panelGO.AddComponent<CanvasGroup>();
+        RectTransform panel = UIHelper.CreatePanel(canvasGO.transform, "Fade", new Color(0, 0, 0, 1f));
+        canvasGroup       = panel.gameObject.AddComponent<CanvasGroup>();
         canvasGroup.alpha = 0f;
-        var image   = panelGO.AddComponent<Image>();
-        image.color = new Color(0, 0, 0, 1f);
-        RectTransform rt = image.rectTransform;
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.offsetMin = rt.offsetMax = Vector2.zero;
     }
 }
