@@ -60,9 +60,12 @@ public class AudioManager : MonoBehaviour
         }
 
         bgmSource.loop = true;
+    }
 
-         // Reapplies saved volumes at startup. A key that was never saved reads as 1, which is 0
-         // dB.
+    private void Start()
+    {
+         // Reapplies saved volumes at startup, in Start because the mixer ignores SetFloat during
+         // Awake. A key that was never saved reads as 1, which is 0 dB.
          LoadVolume();
     }
 

@@ -22,6 +22,10 @@ public class BGMPlayer : MonoBehaviour
     /// -1 means nothing is playing. Stop sets it back to -1.
     /// </summary>
     private int currentIndex = -1; // 今流れているBGMのインデックス
+    /// <summary>
+    /// The volume a running fade restores; -1 while no fade runs.
+    /// </summary>
+    private float fadeVolume = -1f;
 
     // 現在のBGMインデックスを外から読めるプロパティ
     public int CurrentIndex => currentIndex;
@@ -72,6 +76,8 @@ public class BGMPlayer : MonoBehaviour
     // フェードしながら切り替えたい場合
     public void PlayWithFade(int index)
     {
+        // A new fade replaces a running one and keeps the volume that one restores.
+        StopAllCoroutines();
         StartCoroutine(FadeSwitch(index));
     }
 
@@ -79,13 +85,15 @@ public class BGMPlayer : MonoBehaviour
     {
         // フェードアウト
         float elapsed = 0f;
-        float startVol = audioSource.volume;
+        float fromVol = audioSource.volume;
+        if (fadeVolume < 0f) fadeVolume = fromVol;
+        float startVol = fadeVolume;
         // Half of fadeDuration fades out and half fades in, so the default 1 s gives 0.5 s each.
         // With 0, both loops are skipped and the switch is instant.
         while (elapsed < fadeDuration * 0.5f)
         {
             elapsed += Time.deltaTime;
-            audioSource.volume = Mathf.Lerp(startVol, 0f, elapsed / (fadeDuration * 0.5f));
+            audioSource.volume = Mathf.Lerp(fromVol, 0f, elapsed / (fadeDuration * 0.5f));
             yield return null;
         }
 
@@ -102,6 +110,7 @@ public class BGMPlayer : MonoBehaviour
         }
         // Restores the exact starting volume, including when the loops never ran.
         audioSource.volume = startVol;
+        fadeVolume = -1f;
     }
 
     public void Stop()

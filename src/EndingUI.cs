@@ -41,13 +41,14 @@ public class EndingUI : MonoBehaviour
 
     /// <summary>
     /// Every variant fades from fully hidden or fully shown, never from the current alpha. A Hide
-    /// right after a Show therefore jumps to alpha 1 before fading out.
+    /// right after a Show therefore jumps to alpha 1 before fading out. Each one stops the fade
+    /// still running, so the latest request wins.
     /// </summary>
-    public void ShowEnd() => StartCoroutine(Fade(0f, 1f, fadeDuration));
-    public void ShowEndFast() => StartCoroutine(Fade(0f, 1f, 0.3f));
-    public void ShowEndSlow() => StartCoroutine(Fade(0f, 1f, 4f));
-    public void HideEnd() => StartCoroutine(Fade(1f, 0f, fadeDuration));
-    public void HideEndFast() => StartCoroutine(Fade(1f, 0f, 0.3f));
+    public void ShowEnd() { StopAllCoroutines(); StartCoroutine(Fade(0f, 1f, fadeDuration)); }
+    public void ShowEndFast() { StopAllCoroutines(); StartCoroutine(Fade(0f, 1f, 0.3f)); }
+    public void ShowEndSlow() { StopAllCoroutines(); StartCoroutine(Fade(0f, 1f, 4f)); }
+    public void HideEnd() { StopAllCoroutines(); StartCoroutine(Fade(1f, 0f, fadeDuration)); }
+    public void HideEndFast() { StopAllCoroutines(); StartCoroutine(Fade(1f, 0f, 0.3f)); }
 
     /// <summary>
     /// Ramps alpha linearly over duration seconds. Example: with duration 2 and 0.5 s elapsed,

@@ -41,6 +41,7 @@ public class EventMediaPlayer : MonoBehaviour
     /// </summary>
     private int standbyIndex = -1;
     private int currentIndex = -1;
+    private Coroutine playRoutine;
 
     public static EventMediaPlayer Instance { get; private set; }
 
@@ -70,6 +71,8 @@ public class EventMediaPlayer : MonoBehaviour
         activePlayer.Pause();
         standbyPlayer.Pause();
         standbyReady = false;
+        // A video still preparing would start over the CG once ready, so it is dropped too.
+        if (playRoutine != null) StopCoroutine(playRoutine);
 
         videoDisplay.gameObject.SetActive(false);
 
@@ -148,7 +151,7 @@ public class EventMediaPlayer : MonoBehaviour
         Debug.Log($"[Media] Preload{index} 完了・再生中");
     }
 
-    public void PlayVideo(int index) => StartCoroutine(PlayVideoCo(index));
+    public void PlayVideo(int index) => playRoutine = StartCoroutine(PlayVideoCo(index));
     public void StopVideo()     => StartCoroutine(StopVideoCo());
     public void StopVideoFast() => StartCoroutine(StopVideoCo());
     public void StopVideoSlow() => StartCoroutine(StopVideoCo());
@@ -226,7 +229,9 @@ public class EventMediaPlayer : MonoBehaviour
 
     private IEnumerator StopVideoCo()
     {
-        // Does nothing if no video is on screen.
+        // A video still preparing is dropped too, or it would start after the stop.
+        if (playRoutine != null) StopCoroutine(playRoutine);
+        // Does nothing else if no video is on screen.
         if (!videoDisplay.gameObject.activeSelf) yield break;
 
         activePlayer.Pause();

@@ -76,7 +76,11 @@ public class FirstPersonController : MonoBehaviour
         if (!IsInsidePolygon(playerXZ, polygon))
         {
             Vector2 clamped = ClampToPolygon(playerXZ, polygon);
+            // As in SaveLoadManager.ApplyLoad, the controller is off around the write so its next
+            // move cannot restore the old position.
+            controller.enabled = false;
             transform.position = new Vector3(clamped.x, transform.position.y, clamped.y);
+            controller.enabled = true;
         }
     }
 

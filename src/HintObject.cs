@@ -56,7 +56,10 @@ public class HintObject : MonoBehaviour
         {
             GameProgress progress = gp.GetComponent<GameProgress>();
             if (progress != null)
+            {
                 progress.OnProgressChanged += OnProgressChanged;
+                currentProgress = progress.Current;
+            }
         }
     }
 
@@ -72,6 +75,9 @@ public class HintObject : MonoBehaviour
 
         if (indicatorObj != null)
             Destroy(indicatorObj);
+        // The hint canvas is a root object too.
+        if (hintCanvasGroup != null)
+            Destroy(hintCanvasGroup.transform.parent.gameObject);
     }
 
     void OnProgressChanged(int progress)
@@ -126,6 +132,7 @@ public class HintObject : MonoBehaviour
         indicatorObj.SetActive(false);
         // A different object's hint uses its own canvas, so two hints can overlap on screen; each
         // coroutine only drives its own panel's alpha.
+        StopAllCoroutines();
         StartCoroutine(ShowHintUI(entry.hintText));
     }
 

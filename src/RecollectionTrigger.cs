@@ -276,6 +276,8 @@ public class RecollectionTrigger : MonoBehaviour
     void OnDestroy()
     {
         ResetGlow();
+        // The confirm canvas is a root object, so it goes with the trigger here.
+        if (confirmPanel != null) Destroy(confirmPanel.transform.parent.gameObject);
     }
 
     void OnDrawGizmosSelected()

@@ -139,7 +139,7 @@ public class NPCSpeechBubble : MonoBehaviour
         bubbleObj.SetActive(true);
         tmp.text = text;
         // With no parent, localPosition is world space here, so this snaps to near the world
-        // origin until the fade-in loop and LateUpdate run.
+        // origin until LateUpdate runs.
         bubbleObj.transform.localPosition = offset;
         // A random phase so several bubbles shown together do not bob in step.
         wobbleTimer = Random.Range(0f, 100f);
@@ -151,11 +151,10 @@ public class NPCSpeechBubble : MonoBehaviour
         while (elapsed < fadeInTime)
         {
             elapsed += Time.deltaTime;
-            // A fadeInTime of zero skips this loop, so alpha stays 0 and the text is shown
-            // invisible until the fade-out.
             float t = Mathf.SmoothStep(0f, 1f, elapsed / fadeInTime);
 
-            bubbleObj.transform.localPosition = Vector3.Lerp(startPos, offset, t);
+            // LateUpdate places the bubble, so the rise goes through currentFloatY.
+            currentFloatY = Vector3.Lerp(startPos, offset, t).y - offset.y;
 
             // alphaは0からだんだん上がる（透明なところから現れる）
             float a = Mathf.Lerp(0f, maxAlpha, t);
@@ -163,6 +162,8 @@ public class NPCSpeechBubble : MonoBehaviour
 
             yield return null;
         }
+        // A fadeInTime of zero skips the loop, so the full alpha is set here.
+        tmp.color = new Color(textColor.r, textColor.g, textColor.b, maxAlpha);
 
         // ── 表示中（ゆっくり上昇し続ける） ──
         elapsed = 0f;
@@ -210,15 +211,18 @@ public class NPCSpeechBubble : MonoBehaviour
 
     void OnEnable()
     {
-        if (bubbleObj != null) bubbleObj.SetActive(false);
+        if (bubbleObj == null) return;
+        bubbleObj.SetActive(false);
+        // Start only runs once, so re-enabling restarts the loops here.
+        StartCoroutine(CheckPlayerLoop());
+        StartCoroutine(SpeechLoop());
     }
 
     void OnDisable()
     {
         if (bubbleObj != null) bubbleObj.SetActive(false);
         isShowing = false;
-        // Stops the loops as well, which leaves isShowing and currentFloatY as they were; Start
-        // does not run again, so re-enabling does not restart speech.
+        // Stops the loops as well, which leaves currentFloatY as it was; OnEnable restarts them.
         StopAllCoroutines();
     }
 

@@ -239,6 +239,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
         public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
+        public void StopCoroutine(Coroutine routine) { routine.done = true; routine.stack.Clear(); }
     }
 
     public sealed class Coroutine

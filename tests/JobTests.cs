@@ -150,6 +150,9 @@ public class JobTests : GameTest
         StringAssert.Contains("Video1 Preload済み→即表示", Log);
         Run("send MediaCaller StopVideo");
         Assert.That(Find("VideoDisplay").activeSelf, Is.False);
+        // A stop while a clip is still preparing keeps it off screen.
+        Run("send MediaCaller PlayVideo0", "send MediaCaller StopVideo", "wait 0.1");
+        Assert.That(Find("VideoDisplay").activeSelf, Is.False);
     }
 
     [Test]
@@ -204,6 +207,11 @@ public class JobTests : GameTest
         Assert.That(Find("HintIndicator").activeSelf, Is.False);
         Run("wait 4");
         Assert.That(Get<CanvasGroup>("HintPanel").alpha, Is.EqualTo(0f));
+        // One that starts later reads the progress already reached.
+        Run("send GameProgress Progress1");
+        var later = Add<HintObject>("LaterHint");
+        Run("wait 0.05");
+        Assert.That(later.currentProgress, Is.EqualTo(1));
     }
 
     [Test]
@@ -229,6 +237,11 @@ public class JobTests : GameTest
         var npc = Get<NPCSpeechBubble>("NPCSpeechBubble");
         for (int i = 0; i < 8 * 60 && !bubble.activeSelf; i++) EngineHost.Frame();
         Assert.That(npc.speeches, Does.Contain(bubble.GetComponent<TextMeshPro>().text));
+        // Disabled and enabled again, it speaks again.
+        npc.enabled = false;
+        npc.enabled = true;
+        for (int i = 0; i < 8 * 60 && !bubble.activeSelf; i++) EngineHost.Frame();
+        Assert.That(bubble.activeSelf);
         // Away from the player, a bubble already up fades out and no other starts.
         Run("hold a 2", "wait 8");
         for (int i = 0; i < 8 * 60; i++, EngineHost.Frame()) Assert.That(bubble.activeSelf, Is.False);
