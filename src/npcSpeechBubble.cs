@@ -154,7 +154,7 @@ public class NPCSpeechBubble : MonoBehaviour
             float t = Mathf.SmoothStep(0f, 1f, elapsed / fadeInTime);
 
             // LateUpdate places the bubble, so the rise goes through currentFloatY.
-            currentFloatY = Vector3.Lerp(startPos, offset, t).y - offset.y;
+            currentFloatY = Mathf.Lerp(startPos.y, offset.y, t) - offset.y;
 
             // alphaは0からだんだん上がる（透明なところから現れる）
             float a = Mathf.Lerp(0f, maxAlpha, t);

@@ -152,8 +152,10 @@ namespace UnityEngine
 
         internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (var co in coroutines.Where(c => c.owner == (object)owner)) { co.done = true; co.stack.Clear(); }
+            foreach (var co in coroutines.Where(c => c.owner == (object)owner)) StopCoroutine(co);
         }
+
+        internal static void StopCoroutine(Coroutine co) { co.done = true; co.stack.Clear(); }
 
         static bool Ready(Coroutine co) => co.waitingOn switch
         {

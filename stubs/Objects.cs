@@ -239,7 +239,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
         public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
-        public void StopCoroutine(Coroutine routine) { routine.done = true; routine.stack.Clear(); }
+        public void StopCoroutine(Coroutine routine) => EngineHost.StopCoroutine(routine);
     }
 
     public sealed class Coroutine
