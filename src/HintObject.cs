@@ -130,9 +130,9 @@ public class HintObject : MonoBehaviour
         // same hint again.
         entry.fired = true;
         indicatorObj.SetActive(false);
+        StopAllCoroutines();
         // A different object's hint uses its own canvas, so two hints can overlap on screen; each
         // coroutine only drives its own panel's alpha.
-        StopAllCoroutines();
         StartCoroutine(ShowHintUI(entry.hintText));
     }
 
