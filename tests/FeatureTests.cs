@@ -4,8 +4,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-// One test a job, run through the example's scene and commands.
-public class JobTests : GameTest
+// One test per feature, run through the example's scene and commands.
+public class FeatureTests : GameTest
 {
     [Test]
     public void Volume_OptionSlidersSetMixerDecibelsAndSavedValues()

@@ -5,7 +5,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-// The rules, branches and error paths that the jobs rest on.
+// The rules, branches and error paths that the features rest on.
 public class RuleTests : GameTest
 {
     [Test]
